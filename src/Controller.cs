@@ -136,7 +136,7 @@ public class Controller : MonoBehaviour
 				break;
 			}
 			
-			if(maxLevelIndex < 2 && LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 2)
+			if(maxLevelIndex <= 2 && LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 2)
 				tutorialLevel.Add(i);
 		}
 		if(tutorialLevel.Count > 0)
