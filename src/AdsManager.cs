@@ -115,6 +115,7 @@ public class AdsManager : MonoBehaviour {
         interstitial.OnAdLeavingApplication += HandleOnAdLeavingApplication;
 
         AdRequest request = new AdRequest.Builder().Build();
+        interstitial.LoadAd(request);
     }
      public void HandleOnAdLoaded(object sender, EventArgs args)
     {
@@ -148,6 +149,12 @@ public class AdsManager : MonoBehaviour {
 
 	public void ShowInter()
 	{
+		// If no interstitial is loaded (offline), nothing happens.
+		if(interstitial.IsLoaded())
+		{
+			LoadingAnAd.SetActive(true);
+			interstitial.Show();
+		}
 	}
 	#endregion
 
