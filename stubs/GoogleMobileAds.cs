@@ -7,20 +7,14 @@ namespace GoogleMobileAds.Api
 {
     public static class MobileAds
     {
-        public static void Initialize(string appId)
-        {
-            Console.WriteLine("MobileAds initialised for " + appId);
-        }
+        public static void Initialize(string appId) => Console.WriteLine("MobileAds initialised for " + appId);
     }
 
     public class AdRequest
     {
         public class Builder
         {
-            public AdRequest Build()
-            {
-                return new AdRequest();
-            }
+            public AdRequest Build() => new AdRequest();
         }
     }
 
@@ -48,15 +42,9 @@ namespace GoogleMobileAds.Api
                 OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "Network error" });
         }
 
-        public bool IsLoaded()
-        {
-            return loaded;
-        }
+        public bool IsLoaded() => loaded;
 
-        protected void Open()
-        {
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
-        }
+        protected void Open() => OnAdOpening?.Invoke(this, EventArgs.Empty);
 
         protected void Close()
         {
@@ -71,10 +59,7 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdStarted;
         public event EventHandler<Reward> OnAdRewarded;
 
-        public void LoadAd(AdRequest request, string adUnitId)
-        {
-            Load();
-        }
+        public void LoadAd(AdRequest request, string adUnitId) => Load();
 
         public void Show()
         {
@@ -93,10 +78,7 @@ namespace GoogleMobileAds.Api
         {
         }
 
-        public void LoadAd(AdRequest request)
-        {
-            Load();
-        }
+        public void LoadAd(AdRequest request) => Load();
 
         public void Show()
         {
@@ -106,9 +88,6 @@ namespace GoogleMobileAds.Api
             Close();
         }
 
-        public void Destroy()
-        {
-            loaded = false;
-        }
+        public void Destroy() => loaded = false;
     }
 }

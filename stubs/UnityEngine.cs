@@ -11,14 +11,10 @@ namespace UnityEngine
 {
     public class HeaderAttribute : Attribute
     {
-        public HeaderAttribute(string header)
-        {
-        }
+        public HeaderAttribute(string header) { }
     }
 
-    public class HideInInspector : Attribute
-    {
-    }
+    public class HideInInspector : Attribute { }
 
     public enum KeyCode { D, M }
 
@@ -35,20 +31,14 @@ namespace UnityEngine
             return value;
         }
 
-        public static int Clamp(int value, int min, int max)
-        {
-            return (int)Clamp((float)value, min, max);
-        }
+        public static int Clamp(int value, int min, int max) => (int)Clamp((float)value, min, max);
     }
 
     public static class Random
     {
         static readonly System.Random generator = new System.Random();
 
-        public static int Range(int min, int max)
-        {
-            return generator.Next(min, max);
-        }
+        public static int Range(int min, int max) => generator.Next(min, max);
     }
 
     public static class Time
@@ -65,13 +55,7 @@ namespace UnityEngine
     {
         public float x, y, z;
 
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
-
+        public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
         public static Vector3 zero => new Vector3(0, 0, 0);
         public float sqrMagnitude => x * x + y * y + z * z;
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -81,37 +65,19 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object other) => other is Vector3 v && this == v;
         public override int GetHashCode() => (x, y, z).GetHashCode();
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            return a + (b - a) * Mathf.Clamp(t, 0f, 1f);
-        }
-
-        public static Vector3 Cross(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        }
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp(t, 0f, 1f);
+        public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     }
 
     public struct Quaternion
     {
         public float x, y, z, w;
 
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
-
+        public Quaternion(float x, float y, float z, float w) => (this.x, this.y, this.z, this.w) = (x, y, z, w);
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
         // Degrees about z, then x, then y, as Unity turns them.
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            return About(new Vector3(0, 1, 0), y) * About(new Vector3(1, 0, 0), x) * About(new Vector3(0, 0, 1), z);
-        }
+        public static Quaternion Euler(float x, float y, float z) => About(new Vector3(0, 1, 0), y) * About(new Vector3(1, 0, 0), x) * About(new Vector3(0, 0, 1), z);
 
         static Quaternion About(Vector3 axis, float degrees)
         {
@@ -141,13 +107,7 @@ namespace UnityEngine
     {
         public float r, g, b, a;
 
-        public Color(float r, float g, float b, float a = 1f)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
+        public Color(float r, float g, float b, float a = 1f) => (this.r, this.g, this.b, this.a) = (r, g, b, a);
 
         public static Color Lerp(Color a, Color b, float t)
         {
@@ -168,15 +128,10 @@ namespace UnityEngine
             return copy;
         }
 
-        public static void Destroy(GameObject obj, float t)
-        {
-            Engine.destroys.Add((obj, Time.time + t));
-        }
+        public static void Destroy(GameObject obj, float t) => Engine.destroys.Add((obj, Time.time + t));
     }
 
-    public class Sprite : Object
-    {
-    }
+    public class Sprite : Object { }
 
     public class Material : Object
     {
@@ -222,10 +177,7 @@ namespace UnityEngine
             return component;
         }
 
-        public T GetComponent<T>()
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
+        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         // Calls the method of that name on each script, private ones too, as Unity does.
         public void SendMessage(string methodName, object value = null)
@@ -259,16 +211,8 @@ namespace UnityEngine
         public GameObject gameObject;
         public Transform transform => gameObject.transform;
         public string tag => gameObject.tag;
-
-        public T GetComponent<T>()
-        {
-            return gameObject.GetComponent<T>();
-        }
-
-        internal object MemberwiseCopy()
-        {
-            return MemberwiseClone();
-        }
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        internal object MemberwiseCopy() => MemberwiseClone();
     }
 
     public class Transform : Component
@@ -298,62 +242,37 @@ namespace UnityEngine
         }
 
         public int childCount => children.Count;
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
-        public Transform Find(string name)
-        {
-            return children.FirstOrDefault(c => c.gameObject.name == name);
-        }
+        public Transform GetChild(int index) => children[index];
+        public Transform Find(string name) => children.FirstOrDefault(c => c.gameObject.name == name);
 
         // Moves along the transform's own axes.
-        public void Translate(float x, float y, float z)
-        {
-            position += rotation * new Vector3(x, y, z);
-        }
+        public void Translate(float x, float y, float z) => position += rotation * new Vector3(x, y, z);
     }
 
-    public class RectTransform : Transform
-    {
-    }
+    public class RectTransform : Transform { }
 
     public class MonoBehaviour : Component
     {
         internal bool awoken, started;
 
-        public static void print(object message)
-        {
-            Console.WriteLine(message);
-        }
+        public static void print(object message) => Console.WriteLine(message);
 
         public void StartCoroutine(IEnumerator routine)
         {
             Engine.Step(new Engine.Routine { owner = this, steps = routine });
         }
 
-        public void StartCoroutine(string methodName)
-        {
-            StartCoroutine((IEnumerator)GetType().GetMethod(methodName, Engine.Flags).Invoke(this, null));
-        }
+        public void StartCoroutine(string methodName) => StartCoroutine((IEnumerator)GetType().GetMethod(methodName, Engine.Flags).Invoke(this, null));
     }
 
-    public class WaitForFixedUpdate
-    {
-    }
+    public class WaitForFixedUpdate { }
 
     public class Rigidbody : Component
     {
         public bool isKinematic;
         public Vector3 velocity;
-        public float mass = 1f;
 
-        public void AddForce(float x, float y, float z)
-        {
-            velocity += new Vector3(x, y, z) * (Time.deltaTime / mass);
-        }
+        public void AddForce(float x, float y, float z) => velocity += new Vector3(x, y, z) * Time.deltaTime;
     }
 
     public class Collider : Component
@@ -361,16 +280,11 @@ namespace UnityEngine
         public bool isTrigger;
     }
 
-    public class SphereCollider : Collider
-    {
-    }
+    public class SphereCollider : Collider { }
 
     public class ParticleSystem : Component
     {
-        public void Play()
-        {
-            Console.WriteLine(gameObject.name + " play");
-        }
+        public void Play() => Console.WriteLine(gameObject.name + " play");
     }
 
     public class Camera : Component
@@ -388,10 +302,7 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
-        }
+        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
     }
 
     // Kept in a file in the working directory, so progress survives a restart of the program.
@@ -402,10 +313,7 @@ namespace UnityEngine
             ? File.ReadAllLines(FileName).Select(line => line.Split('=')).ToDictionary(pair => pair[0], pair => int.Parse(pair[1]))
             : new Dictionary<string, int>();
 
-        public static int GetInt(string key)
-        {
-            return values.TryGetValue(key, out int value) ? value : 0;
-        }
+        public static int GetInt(string key) => values.TryGetValue(key, out int value) ? value : 0;
 
         public static void SetInt(string key, int value)
         {
@@ -413,10 +321,7 @@ namespace UnityEngine
             Save();
         }
 
-        public static bool HasKey(string key)
-        {
-            return values.ContainsKey(key);
-        }
+        public static bool HasKey(string key) => values.ContainsKey(key);
 
         public static void DeleteKey(string key)
         {
@@ -430,18 +335,12 @@ namespace UnityEngine
             Save();
         }
 
-        static void Save()
-        {
-            File.WriteAllLines(FileName, values.Select(pair => pair.Key + "=" + pair.Value));
-        }
+        static void Save() => File.WriteAllLines(FileName, values.Select(pair => pair.Key + "=" + pair.Value));
     }
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key)
-        {
-            return Engine.HeldKeys.Contains(key);
-        }
+        public static bool GetKey(KeyCode key) => Engine.HeldKeys.Contains(key);
     }
 
     public static class Application
@@ -624,9 +523,6 @@ namespace UnityEngine.SceneManagement
         // The host registers a builder for each scene, since engine scenes are not written.
         public static readonly Dictionary<string, Action> Builders = new Dictionary<string, Action>();
 
-        public static void LoadScene(string sceneName)
-        {
-            Engine.Load(Builders[sceneName]);
-        }
+        public static void LoadScene(string sceneName) => Engine.Load(Builders[sceneName]);
     }
 }

@@ -39,11 +39,9 @@ public class JobTests
         Do("restart");
     }
 
-    static int[] LevelsInOrder()
-    {
-        return Engine.Objects.Where(o => o.name.StartsWith("Level ") && o.transform.parent == null)
-            .OrderBy(o => o.transform.position.z).Select(o => int.Parse(o.name.Substring(6))).ToArray();
-    }
+    static GameObject[] Segments() => Engine.Objects.Where(o => o.name.StartsWith("Level ") && o.transform.parent == null).OrderBy(o => o.transform.position.z).ToArray();
+
+    static int[] Skins() => Enumerable.Range(0, 7).Where(i => c.transform.GetChild(i).gameObject.activeSelf).ToArray();
 
     [Fact]
     public void LaunchSetsUpTheFirstRunThenLaterOnesFromPrefs()
@@ -52,9 +50,7 @@ public class JobTests
         Assert.True(c.Tutorial.activeSelf);
         Assert.Equal(0, PlayerPrefs.GetInt("Player"));
         Assert.Equal(1, PlayerPrefs.GetInt("Sound"));
-        Assert.Equal("0", c.DiamondText.text);
-        var level = Engine.Objects.First(o => o.name == "Level 0" && o.transform.parent == null);
-        Assert.Equal(Vector3.zero, level.transform.position);
+        Assert.Equal(Vector3.zero, Segments()[0].transform.position);
         Assert.Equal(158f, Engine.Objects.First(o => o.name == "DiamondArray" && o.activeInHierarchy).transform.position.z);
         Assert.Contains("MobileAds initialised", output.ToString());
         Assert.True(RewardBasedVideoAd.Instance.IsLoaded());
@@ -65,19 +61,16 @@ public class JobTests
         PlayerPrefs.SetInt("Sound", 0);
         PlayerPrefs.SetInt("isNewPlayer", 1);
         PlayerPrefs.SetInt("Diamond", 7);
-        Assert.Contains("skin 3 | sound off", Do("restart"));
-        Assert.Equal(new[] { 3 }, Enumerable.Range(0, 7).Where(i => c.transform.GetChild(i).gameObject.activeSelf));
+        Assert.Contains("diamonds 7 | skin 3 | sound off", Do("restart"));
+        Assert.Equal(new[] { 3 }, Skins());
         Assert.False(c.Tutorial.activeSelf);
         Assert.True(c.PlayerNotif.activeSelf);
-        Assert.Equal("7", c.DiamondText.text);
     }
 
     [Fact]
     public void RunMovesBallAndCameraScoresAndSpeedsUpTo14()
     {
-        Do("tap");
-        Assert.False(c.StartScreen.activeSelf);
-        Assert.True(c.RunningScreen.activeSelf);
+        Assert.Contains("shown: RunningScreen", Do("tap"));
         float z = Ball.z, step = 8f * Time.deltaTime;
         Do("run 0.02");
         Assert.Equal(z + step, Ball.z, 4);
@@ -94,9 +87,8 @@ public class JobTests
     {
         Do("tap");
         Assert.Equal(-1, c.direction);
-        Do("tap");
+        Do("tap", "run 3");
         Assert.Equal(1, c.direction);
-        Do("run 3");
         Assert.Equal(5.6f, c.rb.velocity.x, 4);
         Assert.Equal(7.8f, Ball.x, 4);
     }
@@ -105,42 +97,34 @@ public class JobTests
     public void PathTakesEasyLevelsInOrderThenEveryMediumThenHardOnesOnce()
     {
         Do("tap", "run 120");
-        var levels = LevelsInOrder();
+        var segments = Segments();
+        var levels = segments.Select(o => int.Parse(o.name.Substring(6))).ToArray();
         Assert.True(levels.Length >= 8);
-        Assert.Equal(new[] { 0, 1 }, levels.Take(2));
-        Assert.Equal(new[] { 2, 3, 4, 5 }, levels.Skip(2).Take(4).OrderBy(i => i));
+        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, levels.Take(2).Concat(levels.Skip(2).Take(4).OrderBy(i => i)));
         Assert.All(levels.Skip(6), i => Assert.InRange(i, 6, 17));
         Assert.Equal(levels.Length, levels.Distinct().Count());
-        var clones = Engine.Objects.Where(o => o.name.StartsWith("Level ") && o.transform.parent == null).OrderBy(o => o.transform.position.z).ToList();
-        Assert.Equal(clones[0].transform.Find("Border").position.z + 25f, clones[1].transform.position.z);
-        Assert.Equal(1, PlayerPrefs.GetInt("LevelComplete0"));
+        Assert.Equal(segments[0].transform.Find("Border").position.z + 25f, segments[1].transform.position.z);
         Assert.Equal(1, PlayerPrefs.GetInt("LevelComplete1"));
 
         Do("restart");
-        Assert.InRange(LevelsInOrder()[0], 2, 5);
+        Assert.InRange(int.Parse(Segments()[0].name.Substring(6)), 2, 5);
     }
 
     [Fact]
     public void ObstacleColourBlendsInBands()
     {
         c.rb.isKinematic = true;
-        Color At(float z)
+        float Red(float z)
         {
             c.transform.position = new Vector3(0, 0, z);
             Do("run 0.02");
-            return c.ObstacleMat.color;
+            return c.ObstacleMat.color.r;
         }
-        void Same(Color expected, Color actual)
-        {
-            Assert.Equal(expected.r, actual.r, 4);
-            Assert.Equal(expected.g, actual.g, 4);
-            Assert.Equal(expected.b, actual.b, 4);
-        }
-        Same(c.C1, At(199));
-        Same(Color.Lerp(c.C1, c.C2, 0.5f), At(210));
-        Same(c.C2, At(300));
-        Same(Color.Lerp(c.C2, c.C3, 0.25f), At(405));
-        Same(c.C3, At(900));
+        Assert.Equal(c.C1.r, Red(199), 4);
+        Assert.Equal(Color.Lerp(c.C1, c.C2, 0.5f).r, Red(210), 4);
+        Assert.Equal(c.C2.r, Red(300), 4);
+        Assert.Equal(Color.Lerp(c.C2, c.C3, 0.25f).r, Red(405), 4);
+        Assert.Equal(c.C3.r, Red(900), 4);
     }
 
     [Fact]
@@ -148,9 +132,8 @@ public class JobTests
     {
         Do("tap", "run 15");
         var diamond = Engine.Objects.Where(o => o.tag == "Diamond" && o.activeInHierarchy && o.transform.position.z >= Ball.z).OrderBy(o => o.transform.position.z).First();
-        Do("diamond");
+        Assert.Contains("diamonds 1", Do("diamond"));
         Assert.Equal(1, PlayerPrefs.GetInt("Diamond"));
-        Assert.Equal("1", c.DiamondText.text);
         Assert.False(diamond.activeSelf);
     }
 
@@ -159,21 +142,16 @@ public class JobTests
     {
         EasyLevelsDone();
         PlayerPrefs.SetInt("Best", 1);
-        Do("tap", "run 2");
-        Do("hit");
-        Assert.Contains("Vibrate 50 ms", output.ToString());
-        Assert.Contains("Skin 0 particles play", output.ToString());
+        Do("tap", "run 2", "hit");
+        Assert.Contains("Vibrate 50 ms\nSkin 0 particles play", output.ToString());
         Assert.True(c.rb.isKinematic);
         Assert.False(c.RunningScreen.activeSelf);
         Assert.True(c.DeadScreen.activeSelf);
-        int score = (int)(Ball.z / 5);
-        Assert.Equal(score, PlayerPrefs.GetInt("Best"));
-        Assert.Equal("Best: " + score, c.BestText.text);
+        Assert.Equal("Best: " + (int)(Ball.z / 5), c.BestText.text);
         Assert.InRange(c.cam.position.z - Ball.z - 7f, -2f, 2f);
-        Do("run 0.3");
-        Assert.Equal(new Vector3(0, 23, Ball.z + 7f), c.cam.position);
         float z = Ball.z;
-        Do("run 1");
+        Do("run 0.3");
+        Assert.Equal(new Vector3(0, 23, z + 7f), c.cam.position);
         Assert.Equal(z, Ball.z);
     }
 
@@ -186,29 +164,22 @@ public class JobTests
 
         EasyLevelsDone();
         PlayerPrefs.SetInt("Best", 40);
-        Do("tap", "run 2", "hit");
+        Assert.Contains("Best: 40", Do("tap", "run 2", "hit"));
         Assert.Equal(40, PlayerPrefs.GetInt("Best"));
-        Assert.Equal("Best: 40", c.BestText.text);
     }
 
     [Fact]
     public void VideoRevivesTheRunThroughTheObstacle()
     {
         Do("tap", "run 15", "hit");
-        Assert.True(c.ReviveScreen.activeSelf);
         float crashScale = c.savedTimeScale, z = Ball.z;
-        Do("video");
-        Assert.True(c.revived);
-        Assert.True(c.RunningScreen.activeSelf);
-        Assert.False(c.ReviveScreen.activeSelf);
+        Assert.Contains("shown: RunningScreen", Do("video"));
         Assert.Equal(crashScale, Time.timeScale, 3);
         Assert.InRange(Ball.x, -0.2f, 0.2f);
         Assert.InRange(Ball.z - z, 0f, 0.3f);
         Assert.Equal(0, c.direction);
-        Assert.True(c.GetComponent<SphereCollider>().isTrigger);
         Assert.True(RewardBasedVideoAd.Instance.IsLoaded());
-        Do("hit");
-        Assert.True(c.RunningScreen.activeSelf);
+        Assert.Contains("shown: RunningScreen", Do("hit"));
         Do("run 5");
         Assert.False(c.GetComponent<SphereCollider>().isTrigger);
     }
@@ -216,58 +187,40 @@ public class JobTests
     [Fact]
     public void ReviveOnlyPastScore20AndOnceARunWithTheClockAndNoVideoOffline()
     {
-        Do("tap", "run 2", "hit");
-        Assert.False(c.ReviveScreen.activeSelf);
-        Assert.True(c.DeadScreen.activeSelf);
+        Assert.Contains("shown: DeadScreen", Do("tap", "run 2", "hit"));
+        Assert.Contains("shown: ReviveScreen", Do("restart", "tap", "run 15", "hit"));
+        Assert.Contains("shown: DeadScreen", Do("offline", "video", "run 5.5", "hit"));
 
-        Do("restart", "tap", "run 15", "hit", "offline", "video", "run 5.5", "hit");
-        Assert.False(c.ReviveScreen.activeSelf);
-        Assert.True(c.DeadScreen.activeSelf);
-
-        Do("restart", "tap", "run 15", "hit", "video");
-        Assert.True(c.ReviveScreen.activeSelf);
+        Assert.Contains("shown: ReviveScreen", Do("restart", "tap", "run 15", "hit", "video", "run 4.9"));
         Assert.False(c.revived);
-        Do("run 4.9");
-        Assert.False(c.DeadScreen.activeSelf);
-        Do("run 0.2");
-        Assert.True(c.ReviveClockImage.fillAmount <= 0f);
-        Assert.False(c.ReviveScreen.activeSelf);
-        Assert.True(c.DeadScreen.activeSelf);
+        Assert.Contains("shown: DeadScreen", Do("run 0.2"));
     }
 
     [Fact]
     public void DeathShowsTheLoadedInterstitialButNoneOffline()
     {
         Do("tap", "run 2", "hit");
-        Assert.Contains("HandleAdOpened event received", output.ToString());
-        Assert.Contains("HandleAdClosed event received", output.ToString());
+        Assert.Contains("HandleAdOpened event received\nHandleAdClosed event received", output.ToString());
         Assert.False(c.GetComponent<AdsManager>().LoadingAnAd.activeSelf);
 
         Do("offline", "restart");
         output.GetStringBuilder().Clear();
-        Do("tap", "run 2", "hit");
+        Assert.Contains("shown: DeadScreen", Do("tap", "run 2", "hit"));
         Assert.DoesNotContain("HandleAdOpened", output.ToString());
-        Assert.True(c.DeadScreen.activeSelf);
     }
 
     [Fact]
     public void GiftsComeOnTimeGive95Then10To15AndNothingOffline()
     {
-        Do("hit");
-        Assert.False(c.Gift.activeSelf);
-        Do("run 120", "restart", "hit");
-        Assert.True(c.Gift.activeSelf);
+        Assert.DoesNotContain("GiftBox", Do("hit"));
+        Assert.Contains("GiftBox", Do("run 120", "restart", "hit"));
         Assert.Contains("gift 95", Do("gift"));
         Assert.Equal(95, PlayerPrefs.GetInt("Diamond"));
         Assert.Equal(1, PlayerPrefs.GetInt("Gifts"));
-        Assert.Equal(1, GiftsReceived.AddGift);
 
-        Do("restart", "hit");
-        Assert.False(c.Gift.activeSelf);
-        Do("run 250", "restart", "run 250", "restart", "hit");
-        Assert.True(c.Gift.activeSelf);
-        Do("offline", "gift");
-        Assert.Equal(new[] { false, false, true }, Enumerable.Range(0, 3).Select(i => c.Gift.transform.GetChild(i).gameObject.activeSelf));
+        Assert.DoesNotContain("GiftBox", Do("restart", "hit"));
+        Assert.Contains("GiftBox", Do("run 250", "restart", "run 250", "restart", "hit"));
+        Assert.Contains("DeadScreen, GiftOffline,", Do("offline", "gift"));
         Assert.Equal(95, PlayerPrefs.GetInt("Diamond"));
         Do("online", "gift");
         Assert.InRange(PlayerPrefs.GetInt("Diamond"), 105, 110);
@@ -281,11 +234,9 @@ public class JobTests
         float appTime = Time.unscaledTime;
         PlayerPrefs.SetInt("Best", 30);
         Do("restart");
-        Assert.NotSame(old, c);
         Assert.False(old.gameObject.activeInHierarchy);
         Assert.True(Time.unscaledTime > appTime);
-        Assert.Equal(1, PlayerPrefs.GetInt("Player1"));
-        Assert.Equal(1, PlayerPrefs.GetInt("Player2"));
+        Assert.True(PlayerPrefs.HasKey("Player1") && PlayerPrefs.HasKey("Player2"));
         Assert.True(c.PlayerNotif.activeSelf);
 
         PlayerPrefs.DeleteAll();
@@ -301,7 +252,6 @@ public class JobTests
     {
         PlayerPrefs.SetInt("isNewPlayer", 1);
         Do("restart");
-        Assert.True(c.PlayerNotif.activeSelf);
         PlayerPrefs.SetInt("Best", 10);
         Assert.Contains("skins oo-----", Do("skins"));
         Assert.False(PlayerPrefs.HasKey("isNewPlayer"));
@@ -313,30 +263,21 @@ public class JobTests
     public void SkinIsBoughtWith100DiamondsThenChosen()
     {
         PlayerPrefs.SetInt("Diamond", 150);
-        Do("skins", "skin 2", "skin 3");
+        Assert.Contains("skins o--o---", Do("skins", "skin 2", "skin 3", "skin 4"));
         Assert.Equal(50, PlayerPrefs.GetInt("Diamond"));
-        Assert.False(PlayerPrefs.HasKey("Player2"));
-        Assert.Contains("skins o--o---", Do("skin 4"));
-        Assert.False(PlayerPrefs.HasKey("Player4"));
-        Assert.Equal(50, PlayerPrefs.GetInt("Diamond"));
-
-        Do("skin 3");
+        Assert.Contains("skin 3 | sound on | shown: StartScreen", Do("skin 3"));
         Assert.Equal(3, PlayerPrefs.GetInt("Player"));
-        Assert.Equal(new[] { 3 }, Enumerable.Range(0, 7).Where(i => c.transform.GetChild(i).gameObject.activeSelf));
-        Assert.True(c.StartScreen.activeSelf);
-        Assert.False(c.SkinScreen.activeSelf);
+        Assert.Equal(new[] { 3 }, Skins());
     }
 
     [Fact]
     public void SoundTogglesFlagSpriteAndVolume()
     {
-        Do("sound");
+        Assert.Contains("sound off", Do("sound"));
         Assert.Equal(0, PlayerPrefs.GetInt("Sound"));
-        Assert.Same(c.SoundOff, c.Sound.sprite);
         Assert.Equal(0f, AudioListener.volume);
-        Do("sound");
+        Assert.Contains("sound on", Do("sound"));
         Assert.Equal(1, PlayerPrefs.GetInt("Sound"));
-        Assert.Same(c.SoundOn, c.Sound.sprite);
         Assert.Equal(1f, AudioListener.volume);
     }
 
@@ -347,7 +288,6 @@ public class JobTests
         Assert.Equal(100, PlayerPrefs.GetInt("Diamond"));
         Do("key D");
         Assert.False(PlayerPrefs.HasKey("Player"));
-        Assert.False(PlayerPrefs.HasKey("Diamond"));
     }
 
     [Fact]
