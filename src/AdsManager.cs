@@ -167,11 +167,18 @@ public class AdsManager : MonoBehaviour {
 			// this run from offering another revive.
 			contr.revived = true;
 			LoadingAnAd.SetActive(true);
-			// The overlay object is destroyed 7 seconds after Show, whether or not a reward
-			// arrives.
-			Destroy(LoadingAnAd, 7f);
+			// The overlay is hidden 7 seconds after Show, whether or not a reward arrives.
+			StartCoroutine(HideLoadingAnAd());
 			rewardBasedVideo.Show();
 		}
+	}
+
+	IEnumerator HideLoadingAnAd()
+	{
+		float hideTime = Time.time + 7f;
+		while (hideTime > Time.time)
+			yield return null;
+		LoadingAnAd.SetActive(false);
 	}
 
 	/// <summary>
@@ -195,8 +202,13 @@ public class AdsManager : MonoBehaviour {
     /// </summary>
     public void OnDestroy()
     {
+        rewardBasedVideo.OnAdLoaded -= HandleRewardBasedVideoLoaded;
         rewardBasedVideo.OnAdFailedToLoad -= HandleRewardBasedVideoFailedToLoad;
+        rewardBasedVideo.OnAdOpening -= HandleRewardBasedVideoOpened;
+        rewardBasedVideo.OnAdStarted -= HandleRewardBasedVideoStarted;
         rewardBasedVideo.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+        rewardBasedVideo.OnAdClosed -= HandleRewardBasedVideoClosed;
+        rewardBasedVideo.OnAdLeavingApplication -= HandleRewardBasedVideoLeftApplication;
     }
 
 

@@ -114,7 +114,8 @@ public class Controller : MonoBehaviour
 	/// <summary>
 	/// Chooses the next segment. The first choice is the first unfinished, unused level of
 	/// difficulty 0 or 1. Otherwise it picks a random unused difficulty-2 level. Once difficulty 2
-	/// has been reached and none are left, it picks a random unused difficulty-3 level.
+	/// has been reached and none are left, it picks a random unused difficulty-3 level, or any
+	/// difficulty-3 level once all have been used.
 	/// </summary>
 	private void CreatePath()
 	{
@@ -139,7 +140,7 @@ public class Controller : MonoBehaviour
 			if(maxLevelIndex <= 2 && LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 2)
 				tutorialLevel.Add(i);
 		}
-		if(tutorialLevel.Count > 0)
+		if(index == -1 && tutorialLevel.Count > 0)
 		{
 			maxLevelIndex = 2;
 			index = tutorialLevel[UnityEngine.Random.Range(0, tutorialLevel.Count)];
@@ -155,6 +156,10 @@ public class Controller : MonoBehaviour
 					tutorialLevel.Add(i);
 				}
 			}
+			if(tutorialLevel.Count == 0)
+				for(int i = 0; i < Level.Count; i++)
+					if(LevelDifficultyMask[i] == 3)
+						tutorialLevel.Add(i);
 			index = tutorialLevel[UnityEngine.Random.Range(0, tutorialLevel.Count)];
 		}
 
@@ -164,7 +169,7 @@ public class Controller : MonoBehaviour
 		CreatedPlatforms.Add(Instantiate(Level[index], levelPos, Quaternion.identity));
 		// Diamonds are placed 8 units beyond the new segment's Border.
 		Instantiate(DiamondArray, CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position + new Vector3(0,0,8f), Quaternion.identity);
-		// A used level is never picked again while this scene lives.
+		// A used level is not picked again while this scene lives, until every hard level is used.
 		LevelUsedMask[index] = 1;
 		CreatedPlatforms[CreatedPlatforms.Count - 1].SetActive(true);
 	}

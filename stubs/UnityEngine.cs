@@ -158,6 +158,8 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
+            if (destroyed)
+                throw new InvalidOperationException(name + " has been destroyed");
             bool wasActive = activeInHierarchy;
             activeSelf = value;
             if (!wasActive && activeInHierarchy)

@@ -105,6 +105,8 @@ public class JobTests
         Assert.Equal(levels.Length, levels.Distinct().Count());
         Assert.Equal(segments[0].transform.Find("Border").position.z + 25f, segments[1].transform.position.z);
         Assert.Equal(1, PlayerPrefs.GetInt("LevelComplete1"));
+        Do("run 200");
+        Assert.True(Segments().Length > c.Level.Count);
 
         Do("restart");
         Assert.InRange(int.Parse(Segments()[0].name.Substring(6)), 2, 5);
@@ -182,6 +184,7 @@ public class JobTests
         Assert.Contains("shown: RunningScreen", Do("hit"));
         Do("run 5");
         Assert.False(c.GetComponent<SphereCollider>().isTrigger);
+        Assert.Contains("shown: DeadScreen", Do("run 3", "hit"));
     }
 
     [Fact]
