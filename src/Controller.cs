@@ -294,7 +294,7 @@ public class Controller : MonoBehaviour
                 DeadScreen.SetActive(true);
                 // Gifts are spaced 300 s of real app time apart. After 2 gifts, the next needs 900
                 // s. The counter is static, so it survives scene reloads.
-                if (Time.unscaledTime >= 300 * (GiftsReceived.AddGift + 1))
+                if (Time.unscaledTime >= 300 * (GiftsReceived.Count + 1))
                     Gift.SetActive(true);
 
                 // The very first gift ever becomes available after 120 s.
@@ -370,7 +370,7 @@ public class Controller : MonoBehaviour
             PlayerPrefs.SetInt("Diamond", PlayerPrefs.GetInt("Diamond") + add);
             DiamondText.text = PlayerPrefs.GetInt("Diamond").ToString();
             PlayerPrefs.SetInt("Gifts", PlayerPrefs.GetInt("Gifts") + 1);
-            GiftsReceived.AddGift++;
+            GiftsReceived.Count++;
         }
         else
         {

@@ -7,7 +7,7 @@ public static class GiftsReceived
 {
     static float count;
 
-    public static float AddGift
+    public static float Count
     {
         get { return count;}
         set { count = value; }

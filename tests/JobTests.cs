@@ -17,7 +17,7 @@ public class JobTests
     public JobTests()
     {
         PlayerPrefs.DeleteAll();
-        GiftsReceived.AddGift = 0;
+        GiftsReceived.Count = 0;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Console.SetOut(output);
         Program.Start();
@@ -227,7 +227,7 @@ public class JobTests
         Assert.Equal(95, PlayerPrefs.GetInt("Diamond"));
         Do("online", "gift");
         Assert.InRange(PlayerPrefs.GetInt("Diamond"), 105, 110);
-        Assert.Equal(2, GiftsReceived.AddGift);
+        Assert.Equal(2, GiftsReceived.Count);
     }
 
     [Fact]
