@@ -14,7 +14,7 @@ public class AdsManager : MonoBehaviour {
 	public GameObject LoadingAnAd;
     private RewardBasedVideoAd rewardBasedVideo;
 	public InterstitialAd interstitial;
-    private float t;
+    private float triggerEndTime;
 	
 	void Start () {
         contr = GetComponent<Controller>();
@@ -90,8 +90,8 @@ public class AdsManager : MonoBehaviour {
         // Zero means no sideways force until the next tap. ChangeDirection turns 0 into -1.
         contr.direction = 0;
         // The ball stays a trigger for 5 seconds after a revive, so it can pass through the
-        // obstacle it hit. ReviveCollider checks t every frame.
-        t = Time.time + 5f;
+        // obstacle it hit. ReviveCollider checks triggerEndTime every frame.
+        triggerEndTime = Time.time + 5f;
         StartCoroutine(ReviveCollider());
         // Recentre sideways but keep z, so the run continues from the crash point.
         contr.rb.gameObject.transform.position = new Vector3(0, 0, contr.rb.gameObject.transform.position.z);
@@ -182,12 +182,12 @@ public class AdsManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// isTrigger is set again every frame until t, so a later reward that extends t also lengthens
+	/// isTrigger is set again every frame until triggerEndTime, so a later reward that extends it also lengthens
 	/// the window. After that the collider is solid again.
 	/// </summary>
 	IEnumerator ReviveCollider()
     {
-        while (t > Time.time)
+        while (triggerEndTime > Time.time)
         {
             contr.rb.gameObject.GetComponent<SphereCollider>().isTrigger = true;
             yield return null;
