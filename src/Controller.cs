@@ -56,7 +56,7 @@ public class Controller : MonoBehaviour
 	public float sideSpeed = 80f;
 	private float cameraOffset;
 	private bool tutorialWasUsedInThisRun;
-	private int maxLevelIndex;
+	private int maxDifficulty;
 	[HideInInspector]public float savedTimeScale;
 	private float timeOfCrash;
 
@@ -124,7 +124,7 @@ public class Controller : MonoBehaviour
 		foreach(int value in LevelUsedMask)
            levelsUsed += value; 
 
-		List<int> tutorialLevel = new List<int>();
+		List<int> candidateLevels = new List<int>();
 		for(int i = 0; i < Level.Count; i++)
 		{
 			if(LevelCompleteMask[i] == 0 &&
@@ -133,34 +133,34 @@ public class Controller : MonoBehaviour
 			{
 				tutorialWasUsedInThisRun = true;
 				index = i;
-				maxLevelIndex = LevelDifficultyMask[i];
+				maxDifficulty = LevelDifficultyMask[i];
 				break;
 			}
 			
-			if(maxLevelIndex <= 2 && LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 2)
-				tutorialLevel.Add(i);
+			if(maxDifficulty <= 2 && LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 2)
+				candidateLevels.Add(i);
 		}
-		if(index == -1 && tutorialLevel.Count > 0)
+		if(index == -1 && candidateLevels.Count > 0)
 		{
-			maxLevelIndex = 2;
-			index = tutorialLevel[UnityEngine.Random.Range(0, tutorialLevel.Count)];
+			maxDifficulty = 2;
+			index = candidateLevels[UnityEngine.Random.Range(0, candidateLevels.Count)];
 		}
 
-		if(index == -1 && maxLevelIndex >= 2)
+		if(index == -1 && maxDifficulty >= 2)
 		{
 			for(int i = 0; i < Level.Count; i++)
 			{
 				if(LevelUsedMask[i] == 0 && LevelDifficultyMask[i] == 3)
 				{
-					maxLevelIndex = 3;
-					tutorialLevel.Add(i);
+					maxDifficulty = 3;
+					candidateLevels.Add(i);
 				}
 			}
-			if(tutorialLevel.Count == 0)
+			if(candidateLevels.Count == 0)
 				for(int i = 0; i < Level.Count; i++)
 					if(LevelDifficultyMask[i] == 3)
-						tutorialLevel.Add(i);
-			index = tutorialLevel[UnityEngine.Random.Range(0, tutorialLevel.Count)];
+						candidateLevels.Add(i);
+			index = candidateLevels[UnityEngine.Random.Range(0, candidateLevels.Count)];
 		}
 
 		// Each new segment starts 25 units past the previous segment's "Border". The first segment
