@@ -76,9 +76,6 @@ public class AdsManager : MonoBehaviour {
 
     public void HandleRewardBasedVideoRewarded(object sender, Reward args)
     {
-        string type = args.Type;
-        double amount = args.Amount;
-
         LoadingAnAd.SetActive(false);
         // OnCollisionEnter forced the time scale to 1, so this restores the sped-up pace the run
         // had at the crash.

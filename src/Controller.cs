@@ -91,7 +91,7 @@ public class Controller : MonoBehaviour
                 currentPlayer = i;
 
             // Child i of this transform is the model for skin i. Only the saved skin is shown.
-            transform.GetChild(i).gameObject.SetActive((PlayerPrefs.GetInt("Player") == i) ? true : false);
+            transform.GetChild(i).gameObject.SetActive(PlayerPrefs.GetInt("Player") == i);
         }
 
         // Toggling twice leaves the stored flag unchanged, but it applies the matching sprite and
@@ -165,7 +165,7 @@ public class Controller : MonoBehaviour
 
 		// Each new segment starts 25 units past the previous segment's "Border". The first segment
 		// starts at the origin.
-		Vector3 levelPos = CreatedPlatforms.Count > 0 ? CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position + new Vector3(0, 0, CreatedPlatforms.Count > 0 ? 25 : 0) : Vector3.zero;
+		Vector3 levelPos = CreatedPlatforms.Count > 0 ? CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position + new Vector3(0, 0, 25) : Vector3.zero;
 		CreatedPlatforms.Add(Instantiate(Level[index], levelPos, Quaternion.identity));
 		// Diamonds are placed 8 units beyond the new segment's Border.
 		Instantiate(DiamondArray, CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position + new Vector3(0,0,8f), Quaternion.identity);
@@ -212,13 +212,13 @@ public class Controller : MonoBehaviour
 
         // 20 units before the last Border, the current level is saved as complete and the next
         // segment is appended. This must happen before CreatePath changes index.
-        if (transform.position.z + 20f > CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").transform.position.z)
+        if (transform.position.z + 20f > CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position.z)
         {
             PlayerPrefs.SetInt("LevelComplete" + index.ToString(), 1);
             CreatePath();
         }
 
-        if(transform.position.z - 10f > CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").transform.position.z)
+        if(transform.position.z - 10f > CreatedPlatforms[CreatedPlatforms.Count - 1].transform.Find("Border").position.z)
         {
             CreatedPlatforms[CreatedPlatforms.Count - 1].SetActive(false);
         }
@@ -366,7 +366,7 @@ public class Controller : MonoBehaviour
             else
                 add = UnityEngine.Random.Range(10, 16);
 
-            Gift.transform.GetChild(1).GetChild(0).gameObject.GetComponent<Text>().text = ((int)add).ToString();
+            Gift.transform.GetChild(1).GetChild(0).gameObject.GetComponent<Text>().text = add.ToString();
             PlayerPrefs.SetInt("Diamond", PlayerPrefs.GetInt("Diamond") + add);
             DiamondText.text = PlayerPrefs.GetInt("Diamond").ToString();
             PlayerPrefs.SetInt("Gifts", PlayerPrefs.GetInt("Gifts") + 1);
@@ -385,7 +385,7 @@ public class Controller : MonoBehaviour
         while (ReviveClockImage.fillAmount > 0f && !revived)
         {
             // Empties over 5 real seconds.
-            ReviveClockImage.fillAmount -= Time.fixedUnscaledDeltaTime / (5f);
+            ReviveClockImage.fillAmount -= Time.fixedUnscaledDeltaTime / 5f;
             yield return new WaitForFixedUpdate();
         }
 
@@ -448,7 +448,7 @@ public class Controller : MonoBehaviour
             PlayerPrefs.SetInt("Player", index);
             for (int i = 0; i < transform.childCount; i++)
             {
-                transform.GetChild(i).gameObject.SetActive((index == i) ? true : false);
+                transform.GetChild(i).gameObject.SetActive(index == i);
             }
         }
         else

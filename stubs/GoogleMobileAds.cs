@@ -20,8 +20,6 @@ namespace GoogleMobileAds.Api
 
     public class Reward : EventArgs
     {
-        public string Type { get; set; }
-        public double Amount { get; set; }
     }
 
     // What the video and the interstitial share: loading, the events, and closing.
@@ -67,7 +65,7 @@ namespace GoogleMobileAds.Api
                 return;
             Open();
             OnAdStarted?.Invoke(this, EventArgs.Empty);
-            OnAdRewarded?.Invoke(this, new Reward { Type = "Revive", Amount = 1 });
+            OnAdRewarded?.Invoke(this, new Reward());
             Close();
         }
     }
