@@ -179,8 +179,8 @@ public class AdsManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// isTrigger is set again every frame until triggerEndTime, so a later reward that extends it also lengthens
-	/// the window. After that the collider is solid again.
+	/// isTrigger is set again every frame until triggerEndTime, so a later reward that extends it
+	/// also lengthens the window. After that the collider is solid again.
 	/// </summary>
 	IEnumerator ReviveCollider()
     {
